@@ -90,7 +90,8 @@ namespace Intune.Shared
                     StartTime = DateTime.UtcNow
                 };
 
-                // Recording the same pid again replaces its node.
+                // Recording the same pid again replaces its node and drops the pid from its old storyline.
+                if (_activeNodes.TryGetValue(pid, out var oldNode) && _storylineMap.TryGetValue(oldNode.StorylineId, out var oldSet)) oldSet.Remove(pid);
                 _activeNodes[pid] = node;
 
                 if (!_storylineMap.TryGetValue(resolvedStorylineId, out var set))
@@ -212,7 +213,8 @@ namespace Intune.Shared
 
         /// <summary>
         /// A pid counts as exited if HasExited is true or if any exception occurs while checking
-        /// it. Only the node map is pruned; storyline sets keep their pids.
+        /// it. A pruned pid also leaves its storyline set, so a later process reusing it is not
+        /// counted there.
         /// </summary>
         private static void CleanTerminatedProcesses()
         {
@@ -226,7 +228,8 @@ namespace Intune.Shared
                 }
                 catch { terminated.Add(kvp.Key); }
             }
-            foreach (var pid in terminated.Take(500)) _activeNodes.TryRemove(pid, out _);
+            foreach (var pid in terminated.Take(500))
+                if (_activeNodes.TryRemove(pid, out var node) && _storylineMap.TryGetValue(node.StorylineId, out var set)) set.Remove(pid);
         }
     }
 }

@@ -64,5 +64,17 @@ namespace Security.Tests
             Assert.True(second.WaitForExit(5000));
             Assert.False(StorylineManager.KillStorylineTree(" ", "test").Success);
         }
+
+        [Fact]
+        public void KillStorylineTree_SparesAPidReusedInAnotherStoryline()
+        {
+            using var sleeper = Process.Start("sleep", "30");
+            var old = StorylineManager.RecordProcess(sleeper.Id, "old", "old", 0);
+            var reused = StorylineManager.RecordProcess(sleeper.Id, "sleep", "sleep 30", 0);
+
+            Assert.Equal(0, StorylineManager.KillStorylineTree(old.StorylineId, "test").TerminatedProcessCount);
+            Assert.False(sleeper.HasExited);
+            Assert.Equal(1, StorylineManager.KillStorylineTree(reused.StorylineId, "test").TerminatedProcessCount);
+        }
     }
 }
