@@ -8,8 +8,11 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Text.Json;
+using System.Text.Json.Serialization;
 
 namespace Intune.Shared
 {
@@ -36,28 +39,28 @@ namespace Intune.Shared
         /// These initializers only show through when an entry is deserialized from a line that
         /// lacks the key. Log sets every property explicitly.
         /// </summary>
-        [System.Text.Json.Serialization.JsonPropertyName("ts")]
+        [JsonPropertyName("ts")]
         public string TimestampUtc { get; set; } = DateTime.UtcNow.ToString("o");
 
-        [System.Text.Json.Serialization.JsonPropertyName("level")]
+        [JsonPropertyName("level")]
         public string Level { get; set; } = "INFO";
 
-        [System.Text.Json.Serialization.JsonPropertyName("src")]
+        [JsonPropertyName("src")]
         public string Source { get; set; } = "";
 
-        [System.Text.Json.Serialization.JsonPropertyName("event")]
+        [JsonPropertyName("event")]
         public string Event { get; set; } = "";
 
-        [System.Text.Json.Serialization.JsonPropertyName("msg")]
+        [JsonPropertyName("msg")]
         public string Message { get; set; } = "";
 
-        [System.Text.Json.Serialization.JsonPropertyName("pid")]
-        public int ProcessId { get; set; } = System.Environment.ProcessId;
+        [JsonPropertyName("pid")]
+        public int ProcessId { get; set; } = Environment.ProcessId;
 
-        [System.Text.Json.Serialization.JsonPropertyName("proc")]
+        [JsonPropertyName("proc")]
         public string ProcessName { get; set; } = "";
 
-        [System.Text.Json.Serialization.JsonPropertyName("details")]
+        [JsonPropertyName("details")]
         public Dictionary<string, object>? Details { get; set; }
     }
 
@@ -73,7 +76,7 @@ namespace Intune.Shared
 
         static DiagnosticLogger()
         {
-            try { _processName = System.Diagnostics.Process.GetCurrentProcess().ProcessName; }
+            try { _processName = Process.GetCurrentProcess().ProcessName; }
             catch { _processName = "IntuneProcess"; }
         }
 
@@ -113,12 +116,12 @@ namespace Intune.Shared
                     Source = source,
                     Event = eventName,
                     Message = message,
-                    ProcessId = System.Environment.ProcessId,
+                    ProcessId = Environment.ProcessId,
                     ProcessName = _processName,
                     Details = details
                 };
 
-                string jsonLine = System.Text.Json.JsonSerializer.Serialize(entry);
+                string jsonLine = JsonSerializer.Serialize(entry);
 
                 // The tag is used only for the console line; the file line carries the level name
                 // instead.
@@ -176,12 +179,12 @@ namespace Intune.Shared
                     var lines = File.ReadLines(filePath);
                     // TakeLast streams the whole file but keeps only the final maxCount lines. A
                     // maxCount of zero or less yields nothing.
-                    foreach (var line in System.Linq.Enumerable.TakeLast(lines, maxCount))
+                    foreach (var line in lines.TakeLast(maxCount))
                     {
                         if (string.IsNullOrWhiteSpace(line)) continue;
                         try
                         {
-                            var entry = System.Text.Json.JsonSerializer.Deserialize<DiagnosticEntry>(line);
+                            var entry = JsonSerializer.Deserialize<DiagnosticEntry>(line);
                             if (entry != null) entries.Add(entry);
                         }
                         catch { }

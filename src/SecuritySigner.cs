@@ -7,7 +7,6 @@
  */
 using System;
 using System.Buffers;
-using System.Buffers.Text;
 using System.Security.Cryptography;
 using System.Text;
 

@@ -157,7 +157,7 @@ namespace Intune.Shared
             {
                 // Pids up to 4 and this process are skipped. Below, processes whose names contain
                 // the agent or watchdog names are skipped too, so the agent never kills itself.
-                if (pid <= 4 || pid == System.Environment.ProcessId) continue;
+                if (pid <= 4 || pid == Environment.ProcessId) continue;
                 try
                 {
                     using var p = Process.GetProcessById(pid);
