@@ -26,7 +26,7 @@ namespace Intune.Shared
 
         public static string ComputeSignature(string deviceId, long timestamp, string nonce, string body, string secret)
         {
-            Span<byte> hashBytes = stackalloc byte[32];
+            Span<byte> hashBytes = stackalloc byte[HMACSHA256.HashSizeInBytes];
             ComputeSignatureBytes(deviceId, timestamp, nonce, body, secret, hashBytes);
             return Convert.ToBase64String(hashBytes);
         }
@@ -107,14 +107,14 @@ namespace Intune.Shared
                     return false;
                 }
 
-                if (written != 32) return false;
+                if (written != HMACSHA256.HashSizeInBytes) return false;
 
-                Span<byte> computedHash = stackalloc byte[32];
+                Span<byte> computedHash = stackalloc byte[HMACSHA256.HashSizeInBytes];
                 ComputeSignatureBytes(deviceId, timestamp, nonce, body, secret, computedHash);
 
                 // The comparison takes the same time wherever the bytes first differ, so timing
                 // does not reveal how much of a signature matched.
-                return CryptographicOperations.FixedTimeEquals(computedHash, sigBytesBuffer.Slice(0, 32));
+                return CryptographicOperations.FixedTimeEquals(computedHash, sigBytesBuffer.Slice(0, HMACSHA256.HashSizeInBytes));
             }
             catch
             {
